@@ -489,13 +489,14 @@ namespace PS1
 				formGraphics.DrawLine(myPen, Form.ActiveForm.Width /10,Form.ActiveForm.Height/2, Form.ActiveForm.Width*9/10,Form.ActiveForm.Height/2);
 
 			}
-			// The form closes only if the port stays silent for the whole busy-wait.
-			for(int j=0;j<200000;j++)
+			// The form closes, and the recording stops, only if the port stays silent for the whole
+			// busy-wait.
+			int silent=0;
+			while(silent<200000 && serialPort1.BytesToRead<1)silent++;
+			if(silent==200000)
 			{
-				if(serialPort1.BytesToRead<1)
-				{
-					Form.ActiveForm.Close();
-				}
+				Form.ActiveForm.Close();
+				return;
 			}
 
 			//zero calibration of both sensors
@@ -567,7 +568,7 @@ namespace PS1
 				if(Punt==300)
 				{
 					long aend = DateTime.Now.Ticks;
-					label1.Text= ((aend-abegin)/18800000).ToString()+" sec";
+					label1.Text= ((aend-abegin)/10000000).ToString()+" sec";
 					Punt=0;
 				}
 				// While Pause is set, GeneralX is stepped back once per frame, so each new sample
@@ -805,7 +806,7 @@ namespace PS1
 		{
 			string Tekst,Tekst1;
 			float afstand;
-			afstand=0;
+			afstand=0.15f;
 			Tekst=SForm1.FVC.ToString("#.##");
 			Tekst1=SForm1.FEV1.ToString("#.##");
 			if(SForm1.AantalPogingen>0&&SForm1.AantalPogingen<9)
@@ -833,8 +834,8 @@ namespace PS1
 				listView1.Items[SForm1.AantalPogingen-1].SubItems[3].Text=Tekst;
 				for (int i=0;i<SForm1.AantalPogingen;i++)
 				{
-					// Because afstand is 0, no absolute difference can be less than it, so this
-					// loop never marks a row OK.
+					// A trial other than the best is marked OK when its FVC and FEV1 are both
+					// within afstand, the 0.15 L repeatability limit, of the best trial's.
 					if(Math.Abs(MaxValue(ref VV)-VV[i])<afstand&& Math.Abs(MaxValue(ref VF)-VF[i])<afstand&&(MaxValue(ref VV)-VV[i])!=0&&(MaxValue(ref VF)-VF[i])!=0)listView1.Items[i].SubItems[4].Text="OK";
 				}
 
