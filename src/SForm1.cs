@@ -329,7 +329,7 @@ namespace PS1
 				+ "\nFEF25 " + FEF25.ToString("0.00") + "\nFEF50 " + FEF50.ToString("0.00") + "\nFEF75 " + FEF75.ToString("0.00");
 		}
 
-		// The record screen draws on Form.ActiveForm from its Shown handler on. Under X11 the window
+		// The record screen's Shown handler starts by drawing on Form.ActiveForm. Under X11 the window
 		// manager makes it active a moment after it appears, so this waits for that, at most 2 s.
 		private void RecordForm_VisibleChanged(object sender, System.EventArgs e)
 		{

@@ -495,7 +495,7 @@ namespace PS1
 			while(silent<200000 && serialPort1.BytesToRead<1)silent++;
 			if(silent==200000)
 			{
-				Form.ActiveForm.Close();
+				this.Close();
 				return;
 			}
 
@@ -503,7 +503,8 @@ namespace PS1
 			for(int j=0;j<200;j++)
 			{
 				do Application.DoEvents();
-				while(serialPort1.BytesToRead<26);
+				while(!SForm1.StopAllowed && serialPort1.BytesToRead<26);
+				if(SForm1.StopAllowed)break;
 
 				do
 				{
@@ -653,14 +654,14 @@ namespace PS1
 					// The flow plot wraps every 24000 samples into one of three horizontal bands,
 					// each a quarter of the form height apart. When the x position jumps back at a
 					// wrap, Last1x - punt1x turns large, so no line is drawn across the screen.
-					punt1x = GeneralX*Form.ActiveForm.Width/24000;
-					if(GeneralX>24000)punt1x= (GeneralX-24000)*Form.ActiveForm.Width/24000;
-					if(GeneralX>48000)punt1x= (GeneralX-48000)*Form.ActiveForm.Width/24000;
+					punt1x = GeneralX*this.Width/24000;
+					if(GeneralX>24000)punt1x= (GeneralX-24000)*this.Width/24000;
+					if(GeneralX>48000)punt1x= (GeneralX-48000)*this.Width/24000;
 
-					Ypos = Form.ActiveForm.Height *3/12;
+					Ypos = this.Height *3/12;
 
-					if(GeneralX>24000)Ypos = Form.ActiveForm.Height *3/12+Form.ActiveForm.Height/4;
-					if(GeneralX>48000)Ypos = Form.ActiveForm.Height *3/12+Form.ActiveForm.Height*2/4;
+					if(GeneralX>24000)Ypos = this.Height *3/12+this.Height/4;
+					if(GeneralX>48000)Ypos = this.Height *3/12+this.Height*2/4;
 
 					punt1y=SForm1.AFlow[GeneralX]/150+Ypos;
 
@@ -669,12 +670,13 @@ namespace PS1
 					{
 						formGraphics.DrawLine(myPen2,Last1x-1,Last1y,punt1x, punt1y);
 					}
+					myPen2.Dispose();
 				}
 
 				if(radioButton2.Checked)
 				{
-					if(GeneralX<10)punt3x = Form.ActiveForm.Width /10;
-					if(GeneralX<10)punt3y = Form.ActiveForm.Height /2;
+					if(GeneralX<10)punt3x = this.Width /10;
+					if(GeneralX<10)punt3y = this.Height /2;
 
 					Last2x=punt2x;
 					Last2y=punt2y;
@@ -700,15 +702,15 @@ namespace PS1
 					{
 						if(Math.Abs(Last2x-punt2x)<20)
 						{
-							if(punt2x<1100)formGraphics.DrawLine(Pens.Red,Form.ActiveForm.Width /10+Last2x,Form.ActiveForm.Height/2+Last2y,Form.ActiveForm.Width /10+punt2x,Form.ActiveForm.Height/2+punt2y);
+							if(punt2x<1100)formGraphics.DrawLine(Pens.Red,this.Width /10+Last2x,this.Height/2+Last2y,this.Width /10+punt2x,this.Height/2+punt2y);
 						}
 					}
 				}
 
 				if(radioButton3.Checked)
 				{
-					if(GeneralX<10)punt3x = Form.ActiveForm.Width /10;
-					if(GeneralX<10)punt3y = Form.ActiveForm.Height /2;
+					if(GeneralX<10)punt3x = this.Width /10;
+					if(GeneralX<10)punt3y = this.Height /2;
 
 					Last3x=punt3x;
 					Last3y=punt3y;
@@ -729,7 +731,7 @@ namespace PS1
 					{
 						if(Math.Abs(Last3x-punt3x)<20)
 						{
-							if(punt3x<600)formGraphics.DrawLine(Pens.Red,Form.ActiveForm.Width /10+Last3x-1,Form.ActiveForm.Height/2+Last3y,Form.ActiveForm.Width /10+punt3x,Form.ActiveForm.Height/2+punt3y);
+							if(punt3x<600)formGraphics.DrawLine(Pens.Red,this.Width /10+Last3x-1,this.Height/2+Last3y,this.Width /10+punt3x,this.Height/2+punt3y);
 						}
 					}
 				}

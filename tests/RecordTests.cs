@@ -105,7 +105,7 @@ namespace PS1.Tests
 					System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
 					timer.Tick += (s, e) =>
 					{
-						SRecordForm screen = Form.ActiveForm as SRecordForm;
+						SRecordForm screen = Application.OpenForms.OfType<SRecordForm>().FirstOrDefault();
 						try
 						{
 							if (screen != null && step(screen)) timer.Stop();
@@ -245,6 +245,37 @@ namespace PS1.Tests
 		}
 
 		[Fact]
+		public void RecordingGoesOnWhileAnotherApplicationIsActive()
+		{
+			Process other = null;
+			int ticks = 0, away = 0, back = 0;
+			try
+			{
+				Record("1 0 0\n", screen =>
+				{
+					if (SRecordForm.GeneralX < 100) return false;
+					if (other == null) other = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PS1.exe") + "\"") { UseShellExecute = false, WorkingDirectory = Root });
+					if (away == 0 && Form.ActiveForm == null) away = SRecordForm.GeneralX;
+					if (away == 0 || ++ticks < 20) return false;
+					if (back == 0)
+					{
+						back = SRecordForm.GeneralX;
+						other.Kill();
+						screen.Activate();
+					}
+					if (Form.ActiveForm != screen) return false;
+					Quit(screen);
+					return true;
+				});
+			}
+			finally
+			{
+				if (other != null && !other.HasExited) other.Kill();
+			}
+			Assert.True(back > away + 200);
+		}
+
+		[Fact]
 		public void QuitSavesTheRecording()
 		{
 			int samples = 0;
@@ -275,6 +306,20 @@ namespace PS1.Tests
 			}
 			Assert.InRange(SForm1.FVC, Volume(Trials[0], 99) - 0.05, Volume(Trials[0], 99) + 0.05);
 			Assert.StartsWith("FVC " + SForm1.FVC.ToString("0.00") + "\nFEV1 " + SForm1.FEV1.ToString("0.00"), result);
+		}
+
+		[Fact]
+		public void QuitWhileCalibratingSavesAndCloses()
+		{
+			bool calibrating = false;
+			Record(Rest, screen =>
+			{
+				calibrating = SRecordForm.GeneralX == 0;
+				Quit(screen);
+				return true;
+			});
+			Assert.True(calibrating);
+			Assert.True(File.Exists(Path.Combine(dir, "an.spi")));
 		}
 
 		[Fact]
