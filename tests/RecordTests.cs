@@ -118,6 +118,8 @@ namespace PS1.Tests
 						}
 					};
 					timer.Start();
+					// Record is pressed, as by a user, once the main window is active.
+					for (int i = 0; i < 200 && Form.ActiveForm != main; i++) Thread.Sleep(10);
 					Find<Button>(main, "RecordButton").PerformClick();
 					timer.Dispose();
 					result = Find<Label>(main, "ResultLabel").Text;
