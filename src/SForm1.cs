@@ -318,6 +318,7 @@ namespace PS1
 			StopAllowed = false;
 			AantalPogingen = 0;
 			SRecordForm.Pause = false;
+			SRecordForm.GeneralX = 0;
 			Array.Clear(SRecordForm.VV, 0, SRecordForm.VV.Length);
 			Array.Clear(SRecordForm.VF, 0, SRecordForm.VF.Length);
 			SRecordForm RecordForm = new SRecordForm();

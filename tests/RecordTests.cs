@@ -89,7 +89,6 @@ namespace PS1.Tests
 				try
 				{
 					SForm1.WorkDir = dir;
-					SRecordForm.GeneralX = 0;
 					SForm1 main = new SForm1();
 					main.Show();
 					Find<TextBox>(main, "PortTextBox").Text = dir + "/port";
@@ -314,6 +313,13 @@ namespace PS1.Tests
 		public void QuitWhileCalibratingSavesAndCloses()
 		{
 			bool calibrating = false;
+			// A recording before, of breathing in, leaves its samples behind.
+			Record("0.3 0 3\n1 3 0\n", screen =>
+			{
+				if (SRecordForm.GeneralX < 600) return false;
+				Quit(screen);
+				return true;
+			});
 			Record(Rest, screen =>
 			{
 				calibrating = SRecordForm.GeneralX == 0;
@@ -321,7 +327,11 @@ namespace PS1.Tests
 				return true;
 			});
 			Assert.True(calibrating);
-			Assert.True(File.Exists(Path.Combine(dir, "an.spi")));
+			using (BinaryReader reader = new BinaryReader(File.OpenRead(Path.Combine(dir, "an.spi"))))
+			{
+				for (int i = 0; i < 46; i++) reader.ReadString();
+				for (int i = 0; i < 72000; i++) Assert.Equal(0, reader.ReadInt32());
+			}
 		}
 
 		[Fact]
