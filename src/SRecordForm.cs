@@ -264,13 +264,13 @@ namespace PS1
 			if(SForm1.RecordMode==1)radioButton1.Checked = true;
 			if(SForm1.RecordMode==2)radioButton2.Checked = true;
 			if(SForm1.RecordMode==3)radioButton3.Checked = true;
-			int sh, sw;
+			int sw, sh;
 			//additional stuff to make test window
-			sh = Screen.PrimaryScreen.WorkingArea.Width/4;
-			sw = Screen.PrimaryScreen.WorkingArea.Height/4;
-			listView1.Width =sh;
-			listView1.Height =sw;
-			listView1.Left = Screen.PrimaryScreen.WorkingArea.Width-sh;
+			sw = Screen.PrimaryScreen.WorkingArea.Width/4;
+			sh = Screen.PrimaryScreen.WorkingArea.Height/4;
+			listView1.Width =sw;
+			listView1.Height =sh;
+			listView1.Left = Screen.PrimaryScreen.WorkingArea.Width-sw;
 			listView1.Top = Screen.PrimaryScreen.WorkingArea.Height*2/3;
 			listView1.View = View.Details;
 			listView1.AllowColumnReorder = false;
@@ -950,7 +950,7 @@ namespace PS1
 		void RecEindberekening()
 		{
 			int i;
-			int LastToCopy;
+			int ExhaledVolume;
 
 			SForm1.PEF=0;
 			SForm1.PIF=0;
@@ -982,19 +982,19 @@ namespace PS1
 			SForm1.FEF25=0;
 			SForm1.FEF50=0;
 			SForm1.FEF75=0;
-			LastToCopy=0;
+			ExhaledVolume=0;
 			for(i=StartPoint;i<MiddlePoint;i++)
 			{
-				if(SForm1.AFlow[i]<0)LastToCopy-=SForm1.AFlow[i];
+				if(SForm1.AFlow[i]<0)ExhaledVolume-=SForm1.AFlow[i];
 				// Each FEF value keeps being overwritten while the cumulative volume stays below
 				// its fraction of FVC. It is left holding the 6-sample mean flow at the last
 				// sample before 25%, 50% or 75% of FVC was reached.
-				if(LastToCopy<(SForm1.FVC)/4)
+				if(ExhaledVolume<(SForm1.FVC)/4)
 				{
 					SForm1.FEF25=-((SForm1.AFlow[i]+SForm1.AFlow[i-1]+SForm1.AFlow[i-2]+SForm1.AFlow[i-3]+SForm1.AFlow[i-4]+SForm1.AFlow[i-5])/6);
 				}
-				if(LastToCopy<(SForm1.FVC)/2)SForm1.FEF50=-((SForm1.AFlow[i]+SForm1.AFlow[i-1]+SForm1.AFlow[i-2]+SForm1.AFlow[i-3]+SForm1.AFlow[i-4]+SForm1.AFlow[i-5])/6);
-				if(LastToCopy<(SForm1.FVC)*3/4)
+				if(ExhaledVolume<(SForm1.FVC)/2)SForm1.FEF50=-((SForm1.AFlow[i]+SForm1.AFlow[i-1]+SForm1.AFlow[i-2]+SForm1.AFlow[i-3]+SForm1.AFlow[i-4]+SForm1.AFlow[i-5])/6);
+				if(ExhaledVolume<(SForm1.FVC)*3/4)
 				{
 					SForm1.FEF75=-((SForm1.AFlow[i]+SForm1.AFlow[i-1]+SForm1.AFlow[i-2]+SForm1.AFlow[i-3]+SForm1.AFlow[i-4]+SForm1.AFlow[i-5])/6);
 				}
@@ -1003,16 +1003,16 @@ namespace PS1
 			// A single divisor converts the summed sample units to the stored values. PEF and PIF
 			// get the extra factor 18000 and the FEF values get 300. An FVC of 0 is set to 1 so
 			// that later divisions and ratios stay defined.
-			int fvc = 352000;
+			int divisor = 352000;
 			//Normalize the values
-			SForm1.PEF=SForm1.PEF*18000/fvc;
-			SForm1.FEF25=SForm1.FEF25*300/fvc;
-			SForm1.FEF50=SForm1.FEF50*300/fvc;
-			SForm1.FEF75=SForm1.FEF75*300/fvc;
-			SForm1.FVC=SForm1.FVC/fvc;
-			SForm1.FEV1=SForm1.FEV1/fvc;
+			SForm1.PEF=SForm1.PEF*18000/divisor;
+			SForm1.FEF25=SForm1.FEF25*300/divisor;
+			SForm1.FEF50=SForm1.FEF50*300/divisor;
+			SForm1.FEF75=SForm1.FEF75*300/divisor;
+			SForm1.FVC=SForm1.FVC/divisor;
+			SForm1.FEV1=SForm1.FEV1/divisor;
 
-			SForm1.PIF=SForm1.PIF*18000/fvc;
+			SForm1.PIF=SForm1.PIF*18000/divisor;
 			if(SForm1.FVC==0)SForm1.FVC=1;
 		}
 	}
