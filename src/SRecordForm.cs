@@ -378,8 +378,7 @@ namespace PS1
 			// The header is a fixed sequence of length-prefixed strings, followed by 72000 flow
 			// values. The order and count of the writes define the file layout, so they must not
 			// change.
-			BinaryWriter writer = new BinaryWriter(new FileStream(SForm1.SpiFileName, FileMode.Create));
-			try
+			using (BinaryWriter writer = new BinaryWriter(new FileStream(SForm1.SpiFileName, FileMode.Create)))
 			{
 				writer.Write("Header Version1.1");
 				writer.Write(SForm1.PatientName);
@@ -392,8 +391,7 @@ namespace PS1
 				writer.Write("72");
 				writer.Write("");
 				writer.Write("");
-				DateTime dt = DateTime.Now;
-				writer.Write(dt.ToString());
+				writer.Write(DateTime.Now.ToString());
 				writer.Write("");
 				writer.Write("");
 				writer.Write("");
@@ -431,11 +429,6 @@ namespace PS1
 				for (int i=0;i<72000;i++)writer.Write(SForm1.AFlow[i]);
 				
 				writer.Close();
-			}
-			finally
-			{
-				if (writer != null)
-					((IDisposable)writer).Dispose();
 			}
 			
 			Form.ActiveForm.Close();
@@ -568,8 +561,7 @@ namespace PS1
 				Punt1aantal++;
 				if(Punt==300)
 				{
-					long aend = DateTime.Now.Ticks;
-					label1.Text= ((aend-abegin)/10000000).ToString()+" sec";
+					label1.Text= ((DateTime.Now.Ticks-abegin)/TimeSpan.TicksPerSecond).ToString()+" sec";
 					Punt=0;
 				}
 				// While Pause is set, GeneralX is stepped back once per frame, so each new sample
